@@ -1,0 +1,11 @@
+using System;
+
+namespace API
+{
+    [Serializable]
+    public class Packs
+    {
+        public PacksData[] data = new PacksData[0];
+        public PackIncluded[] included = new PackIncluded[0];
+    }
+}

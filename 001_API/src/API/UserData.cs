@@ -1,0 +1,98 @@
+using System;
+
+namespace API
+{
+    public class UserData
+    {
+        public string Status;
+        public UserInfo UserInfo;
+        public RequestError Error;
+
+        public UserData(string response, int code)
+        {
+            switch (code)
+            {
+                case 200:
+                    if (response.Contains("{\"errors\":[{"))
+                    {
+                        ErrorParse(response);
+                    }
+                    else
+                    {
+                        SuccessParse(response);
+                    }
+                    break;
+                case 500:
+                    ErrorParse(response);
+                    break;
+                default:
+
+                    if (response.Contains("{\"errors\":[{"))
+                    {
+                        ErrorParse(response);
+                    }
+                    else
+                    {
+                        SuccessParse(response);
+                    }
+
+                    break;
+            }
+        }
+
+        private void SuccessParse(string response)
+        {
+            Status = "Ok";
+            UserInfo = UnityEngine.JsonUtility.FromJson<UserInfo>(response);
+            Error = null;
+        }
+
+        private void ErrorParse(string response)
+        {
+            Status = "Error";
+            Error = UnityEngine.JsonUtility.FromJson<RequestError>(response);
+            UserInfo = null;
+        }
+    }
+
+    [Serializable]
+    public class UserInfo
+    {
+        public UserJsonData data;
+    }
+
+    [Serializable]
+    public class UserJsonData
+    {
+        public string id;
+        public string type;
+        public UserAttributes attributes;
+        public PacksData[] included;
+    }
+
+    [Serializable]
+    public class UserAttributes
+    {
+        public string encrypted_password;
+        public string reset_password_token;
+        public string reset_password_sent_at;
+        public string remember_created_at;
+        public int sign_in_count;
+        public string current_sign_in_at;
+        public string last_sign_in_at;
+        public string current_sign_in_ip;
+        public string last_sign_in_ip;
+        public string created_at;
+        public string updated_at;
+        public string auth_token;
+        public string profile_picture_file_name;
+        public string profile_picture_content_type;
+        public string profile_picture_file_size;
+        public string profile_picture_updated_at;
+        public string name;
+        public string state;
+        public string last_synced_at;
+        public string login;
+        public string email;
+    }
+}

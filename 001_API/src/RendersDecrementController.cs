@@ -1,0 +1,61 @@
+using UnityEngine;
+using API;
+
+public class RendersDecrementController : MonoBehaviour
+{
+    private PacksRequests _packsRequests;
+    private UserLocalData _localData;
+
+    private void Start()
+    {
+        Initialization();
+    }
+
+    private void Initialization()
+    {
+        _packsRequests = gameObject.GetComponent<PacksRequests>();
+        PacksRequests pr = _packsRequests;
+
+        if (pr == null)
+        {
+            _packsRequests = gameObject.AddComponent<PacksRequests>();
+        }
+    }
+
+    public void InitializeLocalData(UserLocalData localData)
+    {
+        _localData = localData;
+    }
+
+    public void SendDecrementRender(string authToken, int packId)
+    {
+        _packsRequests.DecrementPackRenders(authToken, packId.ToString(),
+                                        data => CheckNormalResponse(data, packId));
+    }
+
+    public void ResendDecrementRender(string authToken, int packId)
+    {
+        _packsRequests.DecrementPackRenders(authToken, packId.ToString(),
+                                        CheckResendResponse);
+    }
+
+    private void CheckNormalResponse(PackData data, int packId)
+    {
+        if (data.Status == "Ok")
+        {
+            _localData.DecrementPackCount(data.Pack.data.attributes.pack_id);
+        }
+        else
+        {
+            _localData.PackDecrementNotSended(packId);
+        }
+    }
+
+    private void CheckResendResponse(PackData data)
+    {
+        if (data.Status == "Ok")
+        {
+            _localData.DecrementNotSendedPacks(data.Pack.data.attributes.pack_id);
+        }
+    }
+}
