@@ -17,7 +17,7 @@ public class Serializator : MonoBehaviour
 
     private static byte[] IV = Encoding.ASCII.GetBytes("<DES_IV>");
 
-    public static void SerializeLocalData(LocalData data, string filePath)
+    public static void SerializeLocalData(UserLocalData data, string filePath)
     {
         using (FileStream stream = new FileStream(filePath, FileMode.Create, FileAccess.Write))
         {
@@ -28,13 +28,13 @@ public class Serializator : MonoBehaviour
         }
     }
 
-    public static LocalData DeserializeLocalData(string filePath)
+    public static UserLocalData DeserializeLocalData(string filePath)
     {
         using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
         {
             using (CryptoStream crypt = new CryptoStream(stream, _des.CreateDecryptor(KEY, IV), CryptoStreamMode.Read))
             {
-                LocalData data = (LocalData)_formatter.Deserialize(crypt);
+                UserLocalData data = (UserLocalData)_formatter.Deserialize(crypt);
 
                 return data;
             }
