@@ -15,6 +15,7 @@ public class ConvertTests
 		run.Start(null, "-textureDir", ProgramRun.Data, "-fbxFileName", Path.Combine(ProgramRun.Data, "quad.fbx"), "-outDirectory", outDir, "-outFileName", "quad.zf3d");
 
 		Assert.Equal(0, run.ExitCode);
+		Assert.DoesNotContain("Import successfully finished.", run.Output);
 		Assert.False(Directory.Exists(Path.Combine(outDir, ".tempDir")));
 		using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(outDir, "quad.zf3d")))
 		{
@@ -35,7 +36,9 @@ public class ConvertTests
 			// the quad is two triangles of three vertices of float values
 			Assert.Equal(2 * 3 * sizePerVertex * 4, zip.GetEntry(surface.Attribute("source").Value + ".vertex").Length);
 			XElement map = f3d.Element("maps").Element("map");
-			Assert.Equal((string)map.Attribute("id"), (string)f3d.Element("materials").Element("material").Element("diffuse").Attribute("map"));
+			XElement diffuse = f3d.Element("materials").Element("material").Element("diffuse");
+			Assert.Equal("204,51,25.5", (string)diffuse.Attribute("color"));
+			Assert.Equal((string)map.Attribute("id"), (string)diffuse.Attribute("map"));
 			Assert.NotNull(zip.GetEntry((string)map.Attribute("source")));
 			Assert.StartsWith("\u0089PNG", new StreamReader(zip.GetEntry("0.png").Open(), System.Text.Encoding.Latin1).ReadToEnd());
 		}

@@ -5,7 +5,7 @@
  * step, and mIsImported makes sure a finished import is handled only once. On success a coroutine
  * destroys earlier imported objects and passes the new root to the exporter with the joined output
  * path. On failure the UI is told the conversion has finished and the status is logged, and in
- * debug builds progress and results are also shown in the on-screen text.
+ * debug builds or with -verbose progress and results are also shown in the on-screen text.
  */
 using System;
 using System.Collections;
@@ -24,7 +24,7 @@ public class ImportController : MonoBehaviour
     public Text resultedText;
     public SaveLoad UI;
     /// <summary>
-    /// Set only in debug builds; it gates both the on-screen text and the progress logging.
+    /// Set in debug builds or by -verbose; it gates both the on-screen text and the progress logging.
     /// </summary>
     private bool mIsVerbose = false;
 
@@ -64,7 +64,7 @@ public class ImportController : MonoBehaviour
             startImport(mFBXDir, mTextureDir, mFBXFile, mOutDir, mOutFile);
         }
 
-        if (Debug.isDebugBuild)
+        if (Debug.isDebugBuild || (CommandLineReader.instance != null && CommandLineReader.instance.settings.isVerbose))
         {
             mIsVerbose = true;
         }

@@ -10,6 +10,13 @@ public static class Program
 {
 	public static void Main()
 	{
+		CreateScene();
+		Player.Run();
+	}
+
+	// What the scene holds, with the fields set as the inspector sets them; gives the form.
+	public static ConvertUI CreateScene()
+	{
 		new GameObject("CommandLineReader").AddComponent<CommandLineReader>();
 
 		GameObject mainCamera = new GameObject("Main Camera");
@@ -39,7 +46,6 @@ public static class Program
 		convertUI.outDir = new GameObject("OutDir").AddComponent<InputField>();
 		convertUI.outFileName = new GameObject("OutFileName").AddComponent<InputField>();
 		convertUI.controller = importController;
-
-		Player.Run();
+		return convertUI;
 	}
 }

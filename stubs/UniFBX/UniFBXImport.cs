@@ -223,7 +223,7 @@ namespace CSUE.UniFBX
 		// A texture that is not in the texture folder leaves the property unset.
 		private Texture2D loadTexture(string filePath)
 		{
-			string path = setting.paths.urlTextures + Path.GetFileName(filePath.Replace('\\', '/'));
+			string path = Path.Combine(setting.paths.urlTextures, Path.GetFileName(filePath.Replace('\\', '/')));
 			if (!File.Exists(path))
 			{
 				Debug.LogWarning("Texture not found: " + path);

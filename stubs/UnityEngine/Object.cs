@@ -265,6 +265,15 @@ namespace UnityEngine
 			}
 		}
 
+		// Empties the scene, for tests that build it anew.
+		public static void Reset()
+		{
+			scene.Clear();
+			routines.Clear();
+			destroyQueue.Clear();
+			Application.quit = false;
+		}
+
 		// One frame: Start where it has not run, FixedUpdate, Update, coroutines, then destroys.
 		public static void Step()
 		{
