@@ -1,7 +1,11 @@
-// Runs the built program as a user does, with a HOME of its own.
+// Runs the built program as a user does, with a HOME of its own, and the stand-in API server.
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 
 public sealed class ProgramRun
@@ -9,6 +13,7 @@ public sealed class ProgramRun
 	public static readonly string Data = Path.Combine(AppContext.BaseDirectory, "data");
 
 	public readonly string Home = Directory.CreateTempSubdirectory("zf3d-").FullName;
+	public string BaseUrl;
 	public string Output = string.Empty;
 	public string Errors = string.Empty;
 	public int ExitCode;
@@ -23,6 +28,10 @@ public sealed class ProgramRun
 			info.ArgumentList.Add(arg);
 		}
 		info.Environment["HOME"] = Home;
+		if (BaseUrl != null)
+		{
+			info.Environment["WWW_BASE_URL"] = BaseUrl;
+		}
 		StringBuilder output = new StringBuilder();
 		StringBuilder errors = new StringBuilder();
 		using (Process process = Process.Start(info))
@@ -57,5 +66,48 @@ public sealed class ProgramRun
 	public string HomePath(string relative)
 	{
 		return Path.Combine(Home, relative);
+	}
+
+	public string Plist(string name)
+	{
+		return HomePath("Library/Preferences/" + name + ".plist");
+	}
+
+	// Tests in this process keep their PlayerPrefs and license record in a HOME of their own.
+	[ModuleInitializer]
+	internal static void UseOwnHome()
+	{
+		Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("zf3d-").FullName);
+	}
+
+	public static int FreePort()
+	{
+		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return port;
+	}
+}
+
+// The stand-in API server, started once for the tests that need it.
+public sealed class ApiServerFixture : IDisposable
+{
+	private readonly Process mServer;
+	public readonly string BaseUrl;
+
+	public ApiServerFixture()
+	{
+		int port = ProgramRun.FreePort();
+		BaseUrl = "http://127.0.0.1:" + port;
+		string server = Path.Combine(AppContext.BaseDirectory.Replace("/tests/bin/", "/stubs/ApiServer/bin/"), "ApiServer.dll");
+		mServer = Process.Start(new ProcessStartInfo("dotnet", "\"" + server + "\" " + port) { RedirectStandardOutput = true });
+		mServer.StandardOutput.ReadLine();
+	}
+
+	public void Dispose()
+	{
+		mServer.Kill();
+		mServer.WaitForExit();
 	}
 }

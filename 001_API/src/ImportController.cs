@@ -76,6 +76,21 @@ public class ImportController : MonoBehaviour
 
 	public void startImport(String pathToFBX, String textureDirectory, String filename, string outDir, string outFile)
 	{
+        // Without an active license, converting is allowed for the seven days after the first run.
+        if (LicenseInfo.GetLicense() != 1)
+        {
+            LicenseInfo.DayOfValidation();
+            if (LicenseInfo.IsSevenDaysPassed())
+            {
+                LicenseInfo.SetAppBlocked();
+            }
+            if (LicenseInfo.IsAppBlocked())
+            {
+                Debug.Log("The trial period has ended: register the application with a license key to convert.");
+                UI.finishConvert();
+                return;
+            }
+        }
         mIsImported = false;
         mOutDir = outDir;
         mOutFile = outFile;

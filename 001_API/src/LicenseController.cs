@@ -26,8 +26,26 @@ public class LicenseController : MonoBehaviour
     public delegate void MessageAction(string message);
     public delegate void Action();
 
+    /// <summary>
+    /// Acts on -unregister and -registerKey, and checks a stored active license online when
+    /// LicenseInfo.NeedCheck says so.
+    /// </summary>
     void Start()
     {
+        CommandLineSettings settings = CommandLineReader.instance != null ? CommandLineReader.instance.settings : new CommandLineSettings();
+        if (settings.isUnregister)
+        {
+            LicenseMigrationController.UnregisterLicense();
+            Debug.Log("License removed.");
+        }
+        if (settings.isValidRegistration())
+        {
+            StartCoroutine(ActivateRequest(settings.registerKey, () => Debug.Log("License activated."), message => Debug.Log("License activation refused: " + message)));
+        }
+        else if (LicenseInfo.GetLicense() == 1 && LicenseInfo.NeedCheck())
+        {
+            StartCoroutine(CheckRequest(LicenseInfo.GetLicenseKey(), () => Debug.Log("License checked."), message => Debug.Log("License check refused: " + message), message => Debug.Log("License check not reached: " + message)));
+        }
     }
 
     public IEnumerator ActivateRequest(string licenseKey, Action okAction, MessageAction errAction)

@@ -41,7 +41,7 @@ public class LicenseMigrationController
     {
         if (licenseData != null)
         {
-            string path = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Library/Preferences/" + "Valnorix LLC.FBXTool.plist";
+            string path = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/Library/Preferences/" + "Valnorix LLC.FBXTool.plist";
             UnityEngine.Debug.Log("Save to " + path);
             var plist = new Hashtable();
             plist.Add("ActivationCode", licenseData.ActivationCode);
@@ -62,19 +62,19 @@ public class LicenseMigrationController
     /// </summary>
     public static void UnregisterLicense()
     {
-        string path = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Library/Preferences/" + "Valnorix LLC.FBXTool.plist";
+        string path = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/Library/Preferences/" + "Valnorix LLC.FBXTool.plist";
 
         if (File.Exists(path))
         {
             File.Delete(path);
         }
 
-        path = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Library/Preferences/" + "unity.Valnorix LLC.FBXTool v.1.029.plist";
+        path = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/Library/Preferences/" + "unity.Valnorix LLC.FBXTool v.1.029.plist";
         if (File.Exists(path))
         {
             File.Delete(path);
         }
-        path = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Library/Preferences/" + "unity.Valnorix LLC.FBXTool v.1.028.plist";
+        path = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/Library/Preferences/" + "unity.Valnorix LLC.FBXTool v.1.028.plist";
         if (File.Exists(path))
         {
             File.Delete(path);
@@ -83,9 +83,9 @@ public class LicenseMigrationController
 
     private static LicenseData GetMacLicense()
     {
-        string mainPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Library/Preferences/" + "Valnorix LLC.FBXTool.plist";
-        string firstPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Library/Preferences/" + "unity.Valnorix LLC.FBXTool v.1.029.plist";
-        string secondPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Library/Preferences/" + "unity.Valnorix LLC.FBXTool v.1.028.plist";
+        string mainPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/Library/Preferences/" + "Valnorix LLC.FBXTool.plist";
+        string firstPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/Library/Preferences/" + "unity.Valnorix LLC.FBXTool v.1.029.plist";
+        string secondPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/Library/Preferences/" + "unity.Valnorix LLC.FBXTool v.1.028.plist";
 
         // All three files are read and copied, even when the first one is enough.
         LicenseData mainLicense = GetLicenseData(mainPath);

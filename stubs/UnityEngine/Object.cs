@@ -160,9 +160,13 @@ namespace UnityEngine
 		internal void Call(string method)
 		{
 			MethodInfo info = GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes);
-			if (info != null)
+			try
 			{
-				info.Invoke(this, null);
+				info?.Invoke(this, null);
+			}
+			catch (TargetInvocationException e)
+			{
+				Debug.LogError(e.InnerException);
 			}
 		}
 
@@ -298,10 +302,19 @@ namespace UnityEngine
 			destroyQueue.Clear();
 		}
 
+		// As in the engine, an exception in a script is logged and ends only that call or coroutine.
 		internal static void Resume(Routine routine)
 		{
-			if (!routine.owner || !routine.steps.MoveNext())
+			try
 			{
+				if (!routine.owner || !routine.steps.MoveNext())
+				{
+					return;
+				}
+			}
+			catch (Exception e)
+			{
+				Debug.LogError(e);
 				return;
 			}
 			WaitForSeconds wait = routine.steps.Current as WaitForSeconds;
