@@ -2,6 +2,7 @@ using System.Collections;
 using Plist;
 using Xunit;
 
+[Collection("Player")]
 public class LicenseRuleTests
 {
 	[Fact]

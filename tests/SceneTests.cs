@@ -7,6 +7,7 @@ using System.Xml.Linq;
 using UnityEngine;
 using Xunit;
 
+[Collection("Player")]
 public class SceneTests
 {
 	private static void StepUntil(Func<bool> done)

@@ -9,7 +9,7 @@ namespace API
     public class PacksRequests : MonoBehaviour
     {
         private const string FETCH_PACKS_URL = "https://assets.app.example/api/packs?auth_token=";
-        private const string DECREMENT_PACK_RENDERS_URL = "";
+        private const string DECREMENT_PACK_RENDERS_URL = "https://assets.app.example/api/packs/decrement_renders";
 
         public void FetchPacks(string authToken, bool includeAnimation, UnityAction<FetchedPacksData> responseAction)
         {
@@ -46,7 +46,7 @@ namespace API
 
         private IEnumerator SendDecrementRequest(WWWForm form, UnityAction<PackData> responseAction)
         {
-            WWW www = new WWW(string.Empty, form);
+            WWW www = new WWW(DECREMENT_PACK_RENDERS_URL, form);
             yield return www;
 
             Debug.Log("PacksDecrementResponse " + www.text);

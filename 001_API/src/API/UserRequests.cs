@@ -9,10 +9,10 @@ namespace API
     public class UserRequests : MonoBehaviour
     {
         private const string AUTHENTICATION_URL = "https://assets.app.example/api/sign_in";
-        private const string USER_UPDATE_URL = "";
-        private const string SINGLE_USER_URL = "";
+        private const string USER_UPDATE_URL = "https://assets.app.example/api/users/update";
+        private const string SINGLE_USER_URL = "https://assets.app.example/api/users/show";
 
-        private const string LOGOUT_URL = "";
+        private const string LOGOUT_URL = "https://assets.app.example/api/sign_out";
 
         public void Authenticate(bool amember, string login, string password, UnityAction<UserData> responseAction)
         {
@@ -28,7 +28,7 @@ namespace API
             WWWForm form = new WWWForm();
             form.AddField("auth_token", authToken);
             form.AddField("include", include);
-            StartCoroutine(SendRequest(string.Empty, form, responseAction));
+            StartCoroutine(SendRequest(USER_UPDATE_URL, form, responseAction));
         }
 
         public void GetSingleUser(string authToken, UnityAction<UserData> responseAction)
@@ -36,14 +36,14 @@ namespace API
             WWWForm form = new WWWForm();
             form.AddField("auth_token", authToken);
 
-            StartCoroutine(SendRequest(string.Empty, form, responseAction));
+            StartCoroutine(SendRequest(SINGLE_USER_URL, form, responseAction));
         }
 
         public void Logout(string authToken, UnityAction<UserData> responseAction)
         {
             WWWForm form = new WWWForm();
             form.AddField("auth_token", authToken);
-            StartCoroutine(SendRequest(string.Empty, form, responseAction));
+            StartCoroutine(SendRequest(LOGOUT_URL, form, responseAction));
         }
 
         private IEnumerator SendRequest(string url, WWWForm form, UnityAction<UserData> responseAction)
