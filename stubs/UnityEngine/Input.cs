@@ -6,12 +6,12 @@ namespace UnityEngine
 {
 	public enum KeyCode
 	{
-		None, E, Q, LeftShift, RightShift, LeftControl, RightControl
+		E, Q, LeftShift, RightShift, LeftControl, RightControl
 	}
 
 	public enum CursorLockMode
 	{
-		None, Locked, Confined
+		None, Locked
 	}
 
 	public static class Input

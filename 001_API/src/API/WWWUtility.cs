@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 namespace API
@@ -11,7 +12,7 @@ namespace API
         {
             string status;
             int code;
-            if (request.responseHeaders.TryGetValue("STATUS", out status) && status.Split(' ').Length > 1 && int.TryParse(status.Split(' ')[1], out code))
+            if (request.responseHeaders.TryGetValue("STATUS", out status) && int.TryParse(status.Split(' ').ElementAtOrDefault(1), out code))
             {
                 return code;
             }
