@@ -28,6 +28,7 @@ public sealed class ProgramRun
 			info.ArgumentList.Add(arg);
 		}
 		info.Environment["HOME"] = Home;
+		info.Environment.Remove("WWW_BASE_URL");
 		if (BaseUrl != null)
 		{
 			info.Environment["WWW_BASE_URL"] = BaseUrl;

@@ -39,6 +39,7 @@ namespace UnityEngine
 				}
 				gameObject.transform.parent = null;
 				gameObject.destroyed = true;
+				gameObject.components.ForEach(c => c.destroyed = true);
 				Player.scene.Remove(gameObject);
 			}
 			else if (component != null)
@@ -282,13 +283,13 @@ namespace UnityEngine
 		public static void Step()
 		{
 			List<MonoBehaviour> behaviours = scene.Where(go => go.activeInHierarchy).SelectMany(go => go.components.OfType<MonoBehaviour>()).ToList();
-			foreach (MonoBehaviour behaviour in behaviours.Where(b => !b.started))
+			foreach (MonoBehaviour behaviour in behaviours.Where(b => !b.started && b))
 			{
 				behaviour.started = true;
 				behaviour.Call("Start");
 			}
-			behaviours.ForEach(b => b.Call("FixedUpdate"));
-			behaviours.ForEach(b => b.Call("Update"));
+			behaviours.ForEach(b => { if (b) b.Call("FixedUpdate"); });
+			behaviours.ForEach(b => { if (b) b.Call("Update"); });
 			foreach (Routine routine in routines.ToArray())
 			{
 				if (!routine.owner || Time.time >= routine.resumeAt && (routine.request == null || routine.request.isDone))
