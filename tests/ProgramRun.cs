@@ -52,7 +52,8 @@ public sealed class ProgramRun
 					}
 				}
 			}
-			if (!process.HasExited)
+			// what follows the awaited output gets a second to finish before the program is ended
+			if (!process.WaitForExit(1000))
 			{
 				process.Kill();
 			}
