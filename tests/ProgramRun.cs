@@ -1,6 +1,5 @@
 // Runs the built program as a user does, with a HOME of its own, and the stand-in API server.
 using System;
-using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
