@@ -11,8 +11,7 @@ public class ConvertTests
 	{
 		ProgramRun run = new ProgramRun();
 		string outDir = run.HomePath("out");
-		Directory.CreateDirectory(outDir);
-		run.Start(null, "-textureDir", ProgramRun.Data, "-fbxFileName", Path.Combine(ProgramRun.Data, "quad.fbx"), "-outDirectory", outDir, "-outFileName", "quad.zf3d");
+		run.Convert(null, "quad.fbx");
 
 		Assert.Equal(0, run.ExitCode);
 		Assert.DoesNotContain("Import successfully finished.", run.Output);

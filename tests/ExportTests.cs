@@ -10,8 +10,7 @@ public class ExportTests
 	public void VerboseShowsImportResults()
 	{
 		ProgramRun run = new ProgramRun();
-		Directory.CreateDirectory(run.HomePath("out"));
-		run.Start(null, "-verbose", "-textureDir", ProgramRun.Data, "-fbxFileName", Path.Combine(ProgramRun.Data, "quad.fbx"), "-outDirectory", run.HomePath("out"), "-outFileName", "quad.zf3d");
+		run.Convert(null, "quad.fbx", "-verbose");
 
 		Assert.Contains("Import successfully finished.", run.Output);
 		Assert.Contains("imported object quad", run.Output);
@@ -22,8 +21,7 @@ public class ExportTests
 	public void MissingFbxFailsTheImportAndWritesNothing()
 	{
 		ProgramRun run = new ProgramRun();
-		Directory.CreateDirectory(run.HomePath("out"));
-		run.Start("Import failed", "-textureDir", ProgramRun.Data, "-fbxFileName", Path.Combine(ProgramRun.Data, "missing.fbx"), "-outDirectory", run.HomePath("out"), "-outFileName", "missing.zf3d");
+		run.Convert("Import failed", "missing.fbx");
 
 		Assert.Contains("Conversion finished.", run.Output);
 		Assert.Contains("Import failed: Error", run.Output);
@@ -34,8 +32,7 @@ public class ExportTests
 	public void CameraLightAndAnimationAreExported()
 	{
 		ProgramRun run = new ProgramRun();
-		Directory.CreateDirectory(run.HomePath("out"));
-		run.Start(null, "-textureDir", ProgramRun.Data, "-fbxFileName", Path.Combine(ProgramRun.Data, "scene.fbx"), "-outDirectory", run.HomePath("out"), "-outFileName", "scene.zf3d");
+		run.Convert(null, "scene.fbx");
 
 		using (ZipArchive zip = ZipFile.OpenRead(run.HomePath("out/scene.zf3d")))
 		{

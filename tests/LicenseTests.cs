@@ -43,12 +43,6 @@ public class LicenseTests : IClassFixture<ApiServerFixture>
 		File.WriteAllText(prefs, "{\"DayOfValidation\":\"" + firstDay + "\"}");
 	}
 
-	private static ProgramRun Convert(ProgramRun run, string until)
-	{
-		Directory.CreateDirectory(run.HomePath("out"));
-		return run.Start(until, "-textureDir", ProgramRun.Data, "-fbxFileName", Path.Combine(ProgramRun.Data, "quad.fbx"), "-outDirectory", run.HomePath("out"), "-outFileName", "quad.zf3d");
-	}
-
 	[Fact]
 	public void RegisterKeyIsRefusedAndNothingStored()
 	{
@@ -75,7 +69,7 @@ public class LicenseTests : IClassFixture<ApiServerFixture>
 	{
 		ProgramRun run = new ProgramRun();
 		WriteTrialStart(run, DateTime.Now.AddDays(-9));
-		Convert(run, "Conversion finished.");
+		run.Convert("Conversion finished.", "quad.fbx");
 
 		Assert.Contains("The trial period has ended", run.Output);
 		Assert.Empty(Directory.GetFileSystemEntries(run.HomePath("out")));
@@ -87,7 +81,7 @@ public class LicenseTests : IClassFixture<ApiServerFixture>
 	{
 		ProgramRun run = new ProgramRun();
 		WriteTrialStart(run, DateTime.Now.AddDays(-6));
-		Convert(run, null);
+		run.Convert(null, "quad.fbx");
 
 		Assert.True(File.Exists(run.HomePath("out/quad.zf3d")));
 		Assert.DoesNotContain("AppBlocked", File.ReadAllText(run.HomePath(".config/unity3d/Valnorix LLC/FBXTool/prefs.json")));

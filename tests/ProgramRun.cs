@@ -64,6 +64,14 @@ public sealed class ProgramRun
 		return this;
 	}
 
+	// Converts data/FBX into HOME/out/NAME.zf3d, NAME being the FBX's, with the options before.
+	public ProgramRun Convert(string untilOutput, string fbx, params string[] options)
+	{
+		Directory.CreateDirectory(HomePath("out"));
+		string[] conversion = { "-textureDir", Data, "-fbxFileName", Path.Combine(Data, fbx), "-outDirectory", HomePath("out"), "-outFileName", Path.ChangeExtension(fbx, "zf3d") };
+		return Start(untilOutput, [.. options, .. conversion]);
+	}
+
 	public string HomePath(string relative)
 	{
 		return Path.Combine(Home, relative);
