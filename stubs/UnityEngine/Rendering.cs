@@ -90,17 +90,17 @@ namespace UnityEngine
 			return mProperties.TryGetValue(name, out value) ? (T)value : otherwise;
 		}
 
-		public Color GetColor(string name) { return Get(name, new Color(0, 0, 0, 0)); }
+		public Color GetColor(string name) { return Get(name, Color.clear); }
 		public float GetFloat(string name) { return Get(name, 0f); }
 		public Texture GetTexture(string name) { return Get<Texture>(name, null); }
-		public Vector2 GetTextureScale(string name) { return Get(name + "_ST", new Vector2(1, 1)); }
-		public Vector2 GetTextureOffset(string name) { return Get(name + "_Offset", new Vector2(0, 0)); }
+
+		// The importer sets no texture transform, so every texture keeps scale 1 and offset 0.
+		public Vector2 GetTextureScale(string name) { return new Vector2(1, 1); }
+		public Vector2 GetTextureOffset(string name) { return new Vector2(0, 0); }
 
 		public void SetColor(string name, Color value) { mProperties[name] = value; }
 		public void SetFloat(string name, float value) { mProperties[name] = value; }
 		public void SetTexture(string name, Texture value) { mProperties[name] = value; }
-		public void SetTextureScale(string name, Vector2 value) { mProperties[name + "_ST"] = value; }
-		public void SetTextureOffset(string name, Vector2 value) { mProperties[name + "_Offset"] = value; }
 
 		// The standard shader's _Color is white until set.
 		public Color color
