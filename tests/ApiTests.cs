@@ -12,11 +12,28 @@ public class ApiTests : IClassFixture<ApiServerFixture>
 {
 	private readonly GameObject mClient;
 
+	private readonly string mBaseUrl;
+
 	public ApiTests(ApiServerFixture server)
 	{
+		mBaseUrl = server.BaseUrl;
 		Environment.SetEnvironmentVariable("WWW_BASE_URL", server.BaseUrl);
 		Player.Reset();
 		mClient = new GameObject("Client");
+	}
+
+	// Requests sent meanwhile go to a port where nothing answers.
+	private T Unanswered<T>(Func<T> requests)
+	{
+		Environment.SetEnvironmentVariable("WWW_BASE_URL", "http://127.0.0.1:" + ProgramRun.FreePort());
+		try
+		{
+			return requests();
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("WWW_BASE_URL", mBaseUrl);
+		}
 	}
 
 	private static void StepUntil(Func<bool> done)
@@ -53,6 +70,9 @@ public class ApiTests : IClassFixture<ApiServerFixture>
 		UserData refused = Wait<UserData>(done => requests.Authenticate(true, "demo", "wrong", data => done(data)));
 		Assert.Equal("Error", refused.Status);
 		Assert.Equal("Wrong login or password.\n", refused.Error.GetErrorMessages());
+
+		UserData unanswered = Unanswered(() => Wait<UserData>(done => requests.Authenticate(false, "demo", "demo-password", data => done(data))));
+		Assert.Equal("Error", unanswered.Status);
 	}
 
 	[Fact]
@@ -70,6 +90,9 @@ public class ApiTests : IClassFixture<ApiServerFixture>
 
 		FetchedPacksData refused = Wait<FetchedPacksData>(done => requests.FetchPacks("unknown", false, data => done(data)));
 		Assert.Equal("Error", refused.Status);
+		Assert.Equal("Error", Unanswered(() => Wait<FetchedPacksData>(done => requests.FetchPacks(token, false, data => done(data)))).Status);
+		// a server error page instead of the service's body
+		Assert.Equal("Error", new FetchedPacksData("<html><body>Internal Server Error</body></html>", 500).Status);
 	}
 
 	[Fact]
@@ -97,6 +120,12 @@ public class ApiTests : IClassFixture<ApiServerFixture>
 		controller.ResendDecrementRender(token, 1);
 		StepUntil(() => unsent(1) != 1);
 		Assert.Equal(0, unsent(1));
+
+		// a render that the service did not hear of is kept to be resent
+		Unanswered(() => { controller.SendDecrementRender(token, 1); StepUntil(() => unsent(1) != 0); return 0; });
+		Assert.Equal(1, unsent(1));
+		Assert.Equal(1, local.GetLocalPack(1).Pack.RendersLeft);
+		Assert.Equal("Error", new PackData("{\"errors\":[{\"code\":422,\"error_code\":\"no_renders\",\"message\":\"No renders left.\"}]}", 422).Status);
 	}
 
 	[Fact]

@@ -42,12 +42,14 @@ public class ExportTests
 			Assert.Equal("camera", (string)camera.Attribute("type"));
 			Assert.Equal("camera", (string)camera.Attribute("class"));
 			Assert.Equal("true", (string)camera.Attribute("active"));
-			Assert.NotNull(camera.Attribute("fov"));
+			// the file's own camera values, not the main camera's 60, 0.3 and 1000
+			Assert.Equal(new[] { "45", "2", "500" }, new[] { "fov", "nearclip", "farclip" }.Select(a => (string)camera.Attribute(a)));
 			Assert.EndsWith(",0,0,10", (string)camera.Attribute("transform"));
 			XElement light = nodes.Single(n => (string)n.Attribute("name") == "Lamp");
 			Assert.Equal("light", (string)light.Attribute("type"));
 			Assert.Equal("point", (string)light.Attribute("class"));
 			Assert.Equal("255,255,255", (string)light.Attribute("color"));
+			Assert.Equal("directional", (string)nodes.Single(n => (string)n.Attribute("name") == "Sun").Attribute("class"));
 			// the main camera is not written when the file brings a camera
 			Assert.Single(f3d.Element("nodes").Elements("node"));
 

@@ -18,7 +18,7 @@ public class CameraManager0000 : MonoBehaviour
 	/// Target the transform eases toward. It starts at the world origin and only input adds to it.
 	/// </summary>
 	private Vector3 position = new Vector3();
-	private Quaternion rotation;
+	private Quaternion rotation = Quaternion.identity;
 	/// <summary>
 	/// Smoothed scroll dolly distance for each frame. It decays toward zero once scrolling stops.
 	/// </summary>

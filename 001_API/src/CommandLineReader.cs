@@ -117,7 +117,7 @@ public class CommandLineReader : MonoBehaviour
 					}
 					try
 					{
-						settings.filePath = "file://" + Path.GetFullPath(commandLineArgs[index]).Replace("/" + settings.filename, string.Empty) + "/";
+						settings.filePath = "file://" + Path.GetDirectoryName(Path.GetFullPath(commandLineArgs[index])) + "/";
 					}
 					catch (System.Exception e)
 					{

@@ -242,7 +242,7 @@ public class F3DExporter
 		        {
 		            if (modifier.type == F3DModifierType.Skin)
 		            {
-                        if (mSettings.isExportInvisible && !node.isHiddenInVpt)
+                        if (mSettings.isExportInvisible || !node.isHiddenInVpt)
                         {
                             writeSkin(node, modifier);
                         }
@@ -326,7 +326,7 @@ public class F3DExporter
 	private bool writeViewport(GameObject camera)
 	{
 		if (mSettings.isOnlyAnimations) return false;
-		if (mViewport.isPerspView()) return false;
+		if (!mViewport.isPerspView()) return false;
 		F3DCameraData cameraData = new F3DCameraData();
 		cameraData.initialize(camera);
 
@@ -393,10 +393,10 @@ public class F3DExporter
 				surfacesNodes.Add(new F3DSurface(node, i, ref mSurfaceID, mTempDirPath));
 			}
 
-            for (int i = 1; i < meshNode.numFaces; i++)
+            for (int i = 0; i < meshNode.numFaces; i++)
             {
                 F3DSurface face = meshNode.getFace(i);
-                int faceID = meshNode.getFaceMatID(i-1);
+                int faceID = meshNode.getFaceMatID(i);
                 BinaryWriter output_file = surfacesNodes[faceID].vertex;
                 List<wtable> a = getVertexList(skin, face.pos.x);
                 List<wtable> b = getVertexList(skin, face.pos.y);
@@ -468,13 +468,6 @@ public class F3DExporter
 
 		F3DNode node = nodeObject.GetComponent<F3DNode>();
 
-		if(mSettings.isOnlyAnimations) node_type = "joint";
-
-		if(!mSettings.isExportInvisible && node.isHiddenInVpt) 
-		{
-			node_type = "pivot";
-		}
-
 		switch (node.superClass)
 		{
 			case F3DNodeSuperClass.Targetobject: node_type = "pivot"; break;
@@ -484,6 +477,13 @@ public class F3DExporter
 			case F3DNodeSuperClass.Shape: node_type = "shape"; break;
 			case F3DNodeSuperClass.GeometryClass: node_type = "mesh"; break;
 			default: break;
+		}
+
+		if(mSettings.isOnlyAnimations) node_type = "joint";
+
+		if(!mSettings.isExportInvisible && node.isHiddenInVpt) 
+		{
+			node_type = "pivot";
 		}
 
 		F3DXChunk resultChunk = new F3DXChunk("node");
@@ -618,18 +618,22 @@ public class F3DExporter
 				mInstances.Add(meshItem, surfacesNodes);
 			}
 		}
+		else
+		{
+			surfacesNodes = mInstances[mesh];
+		}
 
 		string surfs = string.Empty;
 		string mtrs = string.Empty;
 		foreach (F3DSurface currentSurface in surfacesNodes)
 		{
-			F3DMaterialData material = node.material;
+			F3DMaterialData material = node.matList[surfacesNodes.IndexOf(currentSurface)];
 			if (material.type == F3DMaterialType.Standard)
 			{
-				material.diffuseColor = node.wireColor;
+				material.diffuseColor = material.matRef.color;
 			}
 			surfs += surfaceIndexInDictionary(mSurfaces, currentSurface) + ",";
-			mtrs += writeMaterial(material, node.material, node) + ",";
+			mtrs += writeMaterial(material, material, node) + ",";
 		}
 		chunk.addAtribute("surfaces", surfs);
 		chunk.addAtribute("materials", mtrs);
@@ -917,8 +921,8 @@ public class F3DExporter
 			stream += p2.z + ",";
 			stream += p2.y + ",";
 			// write outVec
-			stream += p3.z + ",";
 			stream += p3.x + ",";
+			stream += p3.z + ",";
 			stream += p3.y + ",";
 		}
 
@@ -1195,7 +1199,7 @@ public class F3DExporter
 				mapNode.addAtribute("source", Path.GetFileName(out_dir));
 			}
 		}
-		return textureMapIndexInDictionary(mMaps, map).ToString();
+		return textureMapIndexInDictionary(mMaps, mapSource).ToString();
 	}
 
 
@@ -1205,7 +1209,10 @@ public class F3DExporter
 		string animationPath = mTempDirPath + "/" + mSettings.outputFileName + "_" + mAnimations.Values.Count;
 
 		F3DXChunk currentXChunk = new F3DXChunk("animation");
-		mAnimations.Add(node.gameObject, currentXChunk);
+		if (!mAnimations.ContainsKey(node.gameObject))
+		{
+			mAnimations.Add(node.gameObject, currentXChunk);
+		}
 
 		List<GameObject> uniqueAnimationsObjects = gameObjectListFromGameObjectDictionary(mAnimations);
 

@@ -334,7 +334,7 @@ public class F3DMaterialData {
 		bool IsPropertyExist = false; outTexture = null;
 		if(matRef.HasProperty(textureFieldName)) {
 			outTexture = matRef.GetTexture(textureFieldName);
-			IsPropertyExist = true;
+			IsPropertyExist = outTexture != null;
 		}
 		return IsPropertyExist;
 	}

@@ -65,7 +65,7 @@ public class F3DMeshData {
 				processQuadMesh(ref surfaceID,tempDir);
 			break;
 			case MeshTopology.Triangles:
-				processTrianglesMesh(ref surfaceID,tempDir);
+				processTrianglesMesh(j,ref surfaceID,tempDir);
 			break;
 			}
 		}
@@ -146,7 +146,7 @@ public class F3DMeshData {
 	#endregion
 
 	#region Process part
-	void processTrianglesMesh(ref int surfaceID,string tempDir) {
+	void processTrianglesMesh(int submesh,ref int surfaceID,string tempDir) {
 		Vector3[] 	vertices = mesh.vertices;
 		Vector3[] 	normals  = mesh.normals;
 		Color[]		colors   = mesh.colors;
@@ -154,7 +154,7 @@ public class F3DMeshData {
 		Vector2[]	uv1		 = mesh.uv2;
 		Vector2[]	uv2		 = mesh.uv3;
 		Vector2[]	uv3		 = mesh.uv4;
-		int[]		triangles= mesh.triangles;
+		int[]		triangles= mesh.GetTriangles(submesh);
 		int 		triCount = triangles.Length/3;
 
 		
@@ -164,9 +164,10 @@ public class F3DMeshData {
 			int fc2 = triangles[i*3+2];
 			
 			Vector3[] vert = new Vector3[3]{vertices[fc0],vertices[fc1],vertices[fc2]};
-			Vector3[] norm = new Vector3[3]{normals[fc0],normals[fc1],normals[fc2]};
+			Vector3 faceNormal = Vector3.Cross(vert[1] - vert[0], vert[2] - vert[0]).normalized;
+			Vector3[] norm = normals != null && normals.Length > 0 ? new Vector3[3]{normals[fc0],normals[fc1],normals[fc2]} : new Vector3[3]{faceNormal,faceNormal,faceNormal};
 			
-			F3DSurface surf = new F3DSurface(mNode,0,ref surfaceID,tempDir,vert,norm);
+			F3DSurface surf = new F3DSurface(mNode,submesh,ref surfaceID,tempDir,vert,norm);
 			
 			if(colors != null && colors.Length > 0) {
 				surf.colors0 = new Color[3]{colors[fc0],colors[fc1],colors[fc2]};

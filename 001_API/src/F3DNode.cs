@@ -34,6 +34,7 @@ public class F3DNode : MonoBehaviour {
 			switch(light.type) {
 		 		case LightType.Directional :
 					nodeClass = F3DNodeClass.DirectionalLight;
+					type = F3DNodeType.FreeDirect;
 					break;
 				case LightType.Area :
 					nodeClass = F3DNodeClass.SkyLight;
@@ -50,7 +51,7 @@ public class F3DNode : MonoBehaviour {
 		nodeName = this.gameObject.name;
 	}
 	
-	public void updateInfo(int surfaceID ,  string tempDirPath) {
+	public void updateInfo(ref int surfaceID ,  string tempDirPath) {
 		MeshRenderer renderer = this.GetComponent<MeshRenderer>();
 	    if (renderer != null) {
 			foreach(Material mat in renderer.materials) {
@@ -71,7 +72,7 @@ public class F3DNode : MonoBehaviour {
 
 	public void updateParentInfo(ref int surfaceID,string tempDirPath) {
 		// Get information about this object
-		updateInfo(surfaceID,tempDirPath);
+		updateInfo(ref surfaceID,tempDirPath);
 	}
 	
 	
@@ -95,13 +96,13 @@ public class F3DNode : MonoBehaviour {
 	
 	public float farAttenEnd { get{ return 0.0f; } }
 	
-	public float fov { get { return Camera.main.fieldOfView;  } }
+	public float fov { get { return this.GetComponent<Camera>().fieldOfView;  } }
 	
 	public bool clipManually { get{ return false ; } }
 	
-	public float nearclip { get{ return Camera.main.nearClipPlane; } }
+	public float nearclip { get{ return this.GetComponent<Camera>().nearClipPlane; } }
 	
-	public float farclip { get { return Camera.main.farClipPlane;} }
+	public float farclip { get { return this.GetComponent<Camera>().farClipPlane;} }
 	
 	public bool isAnimated { get { return this.gameObject.GetComponentInChildren<Animator>() != null || this.gameObject.GetComponentInParent<Animator>() != null || this.gameObject.GetComponentInChildren<Animation>() != null || this.gameObject.GetComponentInParent<Animation>() != null; } }
 	

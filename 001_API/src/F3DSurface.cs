@@ -26,12 +26,16 @@ public class F3DSurface {
 	
 	public F3DSurface(F3DNode node, int materialID,ref int ID, string tempDirPath)
 	{
+		this.node = node;
+		this.matID = materialID;
 		this.surfID = ID++;
 		init(tempDirPath);
 	}
 
 	public F3DSurface(F3DNode node, int materialID,ref int ID, string tempDirPath,Vector3[] vert,Vector3[] norm)
 	{
+		this.node = node;
+		this.matID = materialID;
 		this.surfID = ID++;
 		vertices = vert;
 		normals = norm;

@@ -55,6 +55,17 @@ namespace UnityEngine
 		{
 			return SN.Vector3.Distance(a.N, b.N);
 		}
+
+		public static Vector3 Cross(Vector3 a, Vector3 b)
+		{
+			return From(SN.Vector3.Cross(a.N, b.N));
+		}
+
+		// As the engine's: a vector too short to normalize gives zero.
+		public Vector3 normalized
+		{
+			get { return N.Length() > 1e-5f ? From(SN.Vector3.Normalize(N)) : zero; }
+		}
 	}
 
 	public struct Quaternion

@@ -35,6 +35,12 @@ namespace UnityEngine
 			return MeshTopology.Triangles;
 		}
 
+		// The one submesh holds every triangle.
+		public int[] GetTriangles(int submesh)
+		{
+			return triangles;
+		}
+
 		public Bounds bounds
 		{
 			get

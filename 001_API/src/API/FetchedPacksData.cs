@@ -31,7 +31,7 @@ namespace API
                     }
                     else
                     {
-                        SuccessParse(response);
+                        Status = "Error";
                     }
                     break;
                 default:
@@ -39,9 +39,13 @@ namespace API
                     {
                         ErrorParse(response);
                     }
-                    else
+                    else if (code / 100 == 2)
                     {
                         SuccessParse(response);
+                    }
+                    else
+                    {
+                        Status = "Error";
                     }
 
                     break;

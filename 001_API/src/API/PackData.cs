@@ -4,7 +4,7 @@ using UnityEngine;
 namespace API
 {
     [Serializable]
-    public class PackData : MonoBehaviour
+    public class PackData
     {
         public string Status;
         public Pack Pack;
@@ -21,13 +21,17 @@ namespace API
                     ErrorParse(response);
                     break;
                 default:
-                    if (response.Contains("\"errors\": ["))
+                    if (response.Replace(" ", string.Empty).Contains("\"errors\":["))
                     {
                         ErrorParse(response);
                     }
-                    else
+                    else if (code / 100 == 2)
                     {
                         SuccessParse(response);
+                    }
+                    else
+                    {
+                        Status = "Error";
                     }
 
                     break;

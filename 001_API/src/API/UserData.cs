@@ -31,9 +31,13 @@ namespace API
                     {
                         ErrorParse(response);
                     }
-                    else
+                    else if (code / 100 == 2)
                     {
                         SuccessParse(response);
+                    }
+                    else
+                    {
+                        Status = "Error";
                     }
 
                     break;
