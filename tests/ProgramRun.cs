@@ -64,11 +64,12 @@ public sealed class ProgramRun
 		return this;
 	}
 
-	// Converts data/FBX into HOME/out/NAME.zf3d, NAME being the FBX's, with the options before.
+	// Converts data/FBX into HOME/out/NAME.zf3d, NAME being the FBX's, with the options before; the
+	// output folder is given as a user in HOME would, relative.
 	public ProgramRun Convert(string untilOutput, string fbx, params string[] options)
 	{
 		Directory.CreateDirectory(HomePath("out"));
-		string[] conversion = { "-textureDir", Data, "-fbxFileName", Path.Combine(Data, fbx), "-outDirectory", HomePath("out"), "-outFileName", Path.ChangeExtension(fbx, "zf3d") };
+		string[] conversion = { "-textureDir", Data, "-fbxFileName", Path.Combine(Data, fbx), "-outDirectory", "out", "-outFileName", Path.ChangeExtension(fbx, "zf3d") };
 		return Start(untilOutput, [.. options, .. conversion]);
 	}
 

@@ -157,7 +157,7 @@ public class F3DExporter
 	private void archivateFile()
 	{
 		string executable = "zip";
-		string archivePath = (mTempDirPath + "/../" + mSettings.outputFileName).Replace("\"", "");
+		string archivePath = Path.GetFullPath((mTempDirPath + "/../" + mSettings.outputFileName).Replace("\"", ""));
 		string arguments = "-x \".*\" -x \"*/.*\" -D -r \"" + archivePath + "\" .";
 		Debug.Log(arguments);
 
