@@ -627,7 +627,7 @@ public class F3DExporter
 		string mtrs = string.Empty;
 		foreach (F3DSurface currentSurface in surfacesNodes)
 		{
-			F3DMaterialData material = node.matList[surfacesNodes.IndexOf(currentSurface)];
+			F3DMaterialData material = node.matList[currentSurface.matID];
 			if (material.type == F3DMaterialType.Standard)
 			{
 				material.diffuseColor = material.matRef.color;

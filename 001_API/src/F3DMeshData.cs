@@ -164,8 +164,13 @@ public class F3DMeshData {
 			int fc2 = triangles[i*3+2];
 			
 			Vector3[] vert = new Vector3[3]{vertices[fc0],vertices[fc1],vertices[fc2]};
-			Vector3 faceNormal = Vector3.Cross(vert[1] - vert[0], vert[2] - vert[0]).normalized;
-			Vector3[] norm = normals != null && normals.Length > 0 ? new Vector3[3]{normals[fc0],normals[fc1],normals[fc2]} : new Vector3[3]{faceNormal,faceNormal,faceNormal};
+			Vector3[] norm;
+			if(normals != null && normals.Length > 0) {
+				norm = new Vector3[3]{normals[fc0],normals[fc1],normals[fc2]};
+			} else {
+				Vector3 faceNormal = Vector3.Cross(vert[1] - vert[0], vert[2] - vert[0]).normalized;
+				norm = new Vector3[3]{faceNormal,faceNormal,faceNormal};
+			}
 			
 			F3DSurface surf = new F3DSurface(mNode,submesh,ref surfaceID,tempDir,vert,norm);
 			
