@@ -21,7 +21,7 @@ public static class Program
 
 		GameObject mainCamera = new GameObject("Main Camera");
 		mainCamera.AddComponent<Camera>();
-		mainCamera.AddComponent<CameraManager0000>();
+		mainCamera.AddComponent<CameraManager>();
 
 		GameObject form = new GameObject("Form");
 		Text resultedText = new GameObject("ResultedText").AddComponent<Text>();

@@ -6,7 +6,7 @@
  */
 using UnityEngine;
 
-public class CameraManager0000 : MonoBehaviour
+public class CameraManager : MonoBehaviour
 {
 	/// <summary>
 	/// Accumulated yaw and pitch in degrees, built up across frames while the right button is held.
