@@ -265,45 +265,45 @@ public class F3DExporter
 		// Maps
 		if(mMaps.Values.Count > 0)
 		{
-			F3DXChunk node_materials = new F3DXChunk("maps");
+			F3DXChunk node_maps = new F3DXChunk("maps");
 			foreach (F3DXChunk node_map in mMaps.Values)
 			{
-				node_materials.addNode(node_map);
+				node_maps.addNode(node_map);
 			}
-			rootChunk.addNodeAt(node_materials, 0);
+			rootChunk.addNodeAt(node_maps, 0);
 		}
 
 		// splines
 		if (mSplines.Count > 0)
 		{
-			F3DXChunk node_materials = new F3DXChunk("splines");
+			F3DXChunk node_splines = new F3DXChunk("splines");
 			foreach (F3DXChunk node_spline in mSplines)
 			{
-				node_materials.addNode(node_spline);
+				node_splines.addNode(node_spline);
 			}
-			rootChunk.addNodeAt(node_materials, 0);
+			rootChunk.addNodeAt(node_splines, 0);
 		}
 
 		// surfaces
 		if (mSurfaces.Values.Count > 0)
 		{
-			F3DXChunk node_materials = new F3DXChunk("surfaces");
+			F3DXChunk node_surfaces = new F3DXChunk("surfaces");
 			foreach (F3DXChunk node_surface in mSurfaces.Values)
 			{
-				node_materials.addNode(node_surface);
+				node_surfaces.addNode(node_surface);
 			}
-			rootChunk.addNodeAt(node_materials, 0);
+			rootChunk.addNodeAt(node_surfaces, 0);
 		}
 
 		// modifiers
 		if (mModifiers.Values.Count > 0)
 		{
-			F3DXChunk node_materials = new F3DXChunk("modifiers");
+			F3DXChunk node_modifiers = new F3DXChunk("modifiers");
 			foreach (F3DXChunk node_mod in mModifiers.Values)
 			{
-				node_materials.addNode(node_mod);
+				node_modifiers.addNode(node_mod);
 			}
-			rootChunk.addNodeAt(node_materials, 0);
+			rootChunk.addNodeAt(node_modifiers, 0);
 		}
 
 		// animations
@@ -813,8 +813,8 @@ public class F3DExporter
 		{
 			return -1;
 		}
-		int numSurfaces = mAnimations.Count;
-		string animationPath = mTempDirPath + "/" + numSurfaces.ToString() + ".animation";
+		int numAnimations = mAnimations.Count;
+		string animationPath = mTempDirPath + "/" + numAnimations.ToString() + ".animation";
 		
 		F3DXChunk currentXChunk = new F3DXChunk("animation");
 		if (!mAnimations.ContainsKey(nodeObject))
@@ -893,25 +893,25 @@ public class F3DExporter
 		return string.Format("{0},{1},{2}", vector.x, vector.y, vector.z);
 	}
 
-	private string writeSpline(F3DNode splines, int index)
+	private string writeSpline(F3DNode node, int index)
 	{
-		int kc = numKnots(splines, index);
-		bool iscl = numSegments(splines, index) == kc;
+		int knotCount = numKnots(node, index);
+		bool isClosed = numSegments(node, index) == knotCount;
 
-		Matrix4x4 mtr = splines.gameObject.transform.localToWorldMatrix.inverse;
+		Matrix4x4 mtr = node.gameObject.transform.localToWorldMatrix.inverse;
 
 		F3DXChunk currentSpline = new F3DXChunk("spline");
 		mSplines.Add(currentSpline);
 		currentSpline.addAtribute("id", (mSplines.Count - 1).ToString());
-		currentSpline.addAtribute("closed", iscl ? "true" : "false");
+		currentSpline.addAtribute("closed", isClosed ? "true" : "false");
 
 		string stream = string.Empty;
 
-		for (int i = 0; i < kc; i++)
+		for (int i = 0; i < knotCount; i++)
 		{
-			Vector3 p1 = mtr.MultiplyPoint(getKnotPoint(splines, index, i));
-			Vector3 p2 = mtr.MultiplyPoint(getInVec(splines, index, i));
-			Vector3 p3 = mtr.MultiplyPoint(getOutVec(splines, index, i));
+			Vector3 p1 = mtr.MultiplyPoint(getKnotPoint(node, index, i));
+			Vector3 p2 = mtr.MultiplyPoint(getInVec(node, index, i));
+			Vector3 p3 = mtr.MultiplyPoint(getOutVec(node, index, i));
 			// write point
 			stream += p1.x + ",";
 			stream += p1.z + ",";
@@ -964,9 +964,9 @@ public class F3DExporter
 				{
 					bakedMaterial = source.bakedMaterial;
 				}
-				else if (source.type == F3DMaterialType.Blend && source.map2.type == F3DMaterialType.Standard) 
+				else if (source.type == F3DMaterialType.Blend && source.mat2.type == F3DMaterialType.Standard) 
 				{
-					bakedMaterial = source.map2;
+					bakedMaterial = source.mat2;
 				}
 			}
 			if (actualMat.type == F3DMaterialType.Standard)

@@ -6,7 +6,7 @@ public class F3DMaterialData {
 	public Material                        matRef;
 	public F3DMaterialData                 bakedMaterial;
 	public F3DMaterialData                 mat1;
-	public F3DMaterialData                 map2;
+	public F3DMaterialData                 mat2;
 	public Color                           diffuseColor = Color.white;
 	
 	//Self-Illumination Map
@@ -115,7 +115,7 @@ public class F3DMaterialData {
 		matRef              = data.matRef;
 		bakedMaterial       = data.bakedMaterial;
 		mat1                = data.mat1;
-		map2                = data.map2;
+		mat2                = data.mat2;
 		diffuseColor        = data.diffuseColor;
 		selfIllumMap        = data.selfIllumMap;
 		selfIllumColor      = data.selfIllumColor;
@@ -176,7 +176,7 @@ public class F3DMaterialData {
 		
 		// some exporters support mixed materials
 		mat1              = null;
-		map2              = null;
+		mat2              = null;
 		
 		// optional settings (No UI for them)
 		specularLevelMapAmount = 1f;
