@@ -237,7 +237,7 @@ public class F3DExporter
 		{
 		    foreach (GameObject obj in mObjects)
 			{
-			    F3DNode node = obj.GetComponent<F3DNode>() as F3DNode;
+			    F3DNode node = obj.GetComponent<F3DNode>();
 		        foreach (F3DModifier modifier in node.modifiers)
 		        {
 		            if (modifier.type == F3DModifierType.Skin)
@@ -1190,8 +1190,7 @@ public class F3DExporter
 				byte[] b_array = currentMap.EncodeToPNG();
 				string out_dir = mTempDirPath + "/" + mapID + ".png";
 				
-				StreamWriter fstream;
-				fstream = new StreamWriter(out_dir, false);
+				StreamWriter fstream = new StreamWriter(out_dir, false);
 				BinaryWriter bstream = new BinaryWriter(fstream.BaseStream);
 				bstream.Write(b_array);
 				fstream.Close();
@@ -1261,8 +1260,7 @@ public class F3DExporter
 		{
 			materialList.Add(material);
 		}
-		int index = materialList.IndexOf(mat);
-		return index;
+		return materialList.IndexOf(mat);
 	}
 	private int textureMapIndexInDictionary(Dictionary<F3DTextureMapData, F3DXChunk> dict, F3DTextureMapData textureMap)
 	{
@@ -1271,8 +1269,7 @@ public class F3DExporter
 		{
 			textureMapList.Add(map);
 		}
-		int index = textureMapList.IndexOf(textureMap);
-		return index;
+		return textureMapList.IndexOf(textureMap);
 	}
 	private int modifierIndexInDictionary(Dictionary<F3DModifier, F3DXChunk> dict, F3DModifier modifier)
 	{
@@ -1281,8 +1278,7 @@ public class F3DExporter
 		{
 			modifierList.Add(map);
 		}
-		int index = modifierList.IndexOf(modifier);
-		return index;
+		return modifierList.IndexOf(modifier);
 	}
 	private int surfaceIndexInDictionary(Dictionary<F3DSurface, F3DXChunk> dict, F3DSurface surface)
 	{
@@ -1291,8 +1287,7 @@ public class F3DExporter
 		{
 			surfaceList.Add(key);
 		}
-		int index = surfaceList.IndexOf(surface);
-		return index;
+		return surfaceList.IndexOf(surface);
 	}
 
 	// F3DMesh and F3DMeshExporter

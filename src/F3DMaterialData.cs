@@ -170,7 +170,6 @@ public class F3DMaterialData {
 
 		matRef = mat;
 		matName = mat.name;
-		matRef = mat;
 		// some exporters require baked textures
 		bakedMaterial     = null; 
 		

@@ -39,7 +39,7 @@ public class F3DXChunk {
 		
 		for(int ai=0;ai<attr.Count;ai+=2)
 		{
-			attrs+=" "+attr[ai]+"=\""+(attr[ai+1] as string)+"\"";
+			attrs+=" "+attr[ai]+"=\""+attr[ai+1]+"\"";
 		}
 		
 		if(nodes.Count >0) {

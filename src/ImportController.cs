@@ -158,8 +158,7 @@ public class ImportController : MonoBehaviour
         }
         mImportedList.Clear();
         yield return new WaitForSeconds(1);
-        GameObject obj = null;
-        obj = importer.GetObject();
+        GameObject obj = importer.GetObject();
         mImportedList.Add(obj);
         exporter.analizeRoot(obj, true, mOutDir+"/"+mOutFile, null);
 

@@ -14,9 +14,7 @@ public class RendersDecrementController : MonoBehaviour
     private void Initialization()
     {
         _packsRequests = gameObject.GetComponent<PacksRequests>();
-        PacksRequests pr = _packsRequests;
-
-        if (pr == null)
+        if (_packsRequests == null)
         {
             _packsRequests = gameObject.AddComponent<PacksRequests>();
         }
