@@ -550,13 +550,13 @@ public class F3DExporter
 	}
 	
 	
-	private void calculateFormat(F3DMeshData nodeMesh, ref string formats, ref string supports, ref int size)
+	private void calculateFormat(F3DMeshData nodeMesh, ref string formats, ref string inputs, ref int size)
 	{
-		if (nodeMesh.useUV0 == true) { formats += ",float2"; supports += ",UV0"; size += 2; }
-		if (nodeMesh.useUV1 == true) { formats += ",float2"; supports += ",UV1"; size += 2; }
-		if (nodeMesh.useUV2 == true) { formats += ",float2"; supports += ",UV2"; size += 2; }
-		if (nodeMesh.useUV3 == true) { formats += ",float2"; supports += ",UV3"; size += 2; }
-		if (nodeMesh.useColor0 == true) { formats += ",float3"; supports += ",COLOR0"; size += 3; }
+		if (nodeMesh.useUV0 == true) { formats += ",float2"; inputs += ",UV0"; size += 2; }
+		if (nodeMesh.useUV1 == true) { formats += ",float2"; inputs += ",UV1"; size += 2; }
+		if (nodeMesh.useUV2 == true) { formats += ",float2"; inputs += ",UV2"; size += 2; }
+		if (nodeMesh.useUV3 == true) { formats += ",float2"; inputs += ",UV3"; size += 2; }
+		if (nodeMesh.useColor0 == true) { formats += ",float3"; inputs += ",COLOR0"; size += 3; }
 	}
 
 	private void writeMesh(GameObject nodeObject, F3DXChunk chunk)
@@ -1188,14 +1188,14 @@ public class F3DExporter
 				currentMap.SetPixels32(a_col32);
 
 				byte[] b_array = currentMap.EncodeToPNG();
-				string out_dir = mTempDirPath + "/" + mapID + ".png";
+				string out_file = mTempDirPath + "/" + mapID + ".png";
 				
-				StreamWriter fstream = new StreamWriter(out_dir, false);
+				StreamWriter fstream = new StreamWriter(out_file, false);
 				BinaryWriter bstream = new BinaryWriter(fstream.BaseStream);
 				bstream.Write(b_array);
 				fstream.Close();
 				
-				mapNode.addAtribute("source", Path.GetFileName(out_dir));
+				mapNode.addAtribute("source", Path.GetFileName(out_file));
 			}
 		}
 		return textureMapIndexInDictionary(mMaps, mapSource).ToString();
